@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
@@ -276,10 +275,9 @@ namespace Space_Invaders
         //COLLISIONI
         for (int i = 0; i < 20; i++)
         {
-            // Collisions are tested even when Sparo is dead, using its last position; vivo is
-            // checked only on the enemy.
+            // Only a live shot hits; a dead one keeps its last position but touches nothing.
             if (Nemici[i].vivo)
-                if (collisione(Nemici[i], Sparo))
+                if (Sparo.vivo && collisione(Nemici[i], Sparo))
                 {
                     Sparo.vivo = false;
                     // With vite at 2 the else branch runs, so one hit kills an enemy.
@@ -298,7 +296,7 @@ namespace Space_Invaders
         {
             if (Nemicia[i].vivo)
                 {
-                    if (collisione(Nemicia[i], Sparo ))
+                    if (Sparo.vivo && collisione(Nemicia[i], Sparo ))
                     {
                         Sparo.vivo = false;
                         if (Nemicia[i].vite == 1)
