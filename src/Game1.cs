@@ -219,13 +219,14 @@ namespace Space_Invaders
 
         // Refreshed after the exit checks and before all input below.
         tastiera = Keyboard.GetState();
-        Tempo += gameTime.ElapsedGameTime;
+        if (!Start)
+            Tempo += gameTime.ElapsedGameTime;
 
         if (Sparo.posizione.Y <= 0)
             Sparo.vivo = false;
 
-        // Tempo is never reset, so after the first second enemies descend 0.1 px every frame,
-        // about 6 px per second at 60 frames.
+        // Tempo counts only after the menu and is never reset, so from the first second of play
+        // enemies descend 0.1 px every frame, about 6 px per second at 60 frames.
         if (Tempo > TimeSpan.FromMilliseconds(1000) )
         {
           for (int i = 0; i < 20; i++)
@@ -254,7 +255,7 @@ namespace Space_Invaders
             Nave.posizione.X = Nave.posizione.X - 6;
 
         // LANCIO DEL PROIETTILE
-        if (tastiera.IsKeyDown(Keys.Space) && tastiera2.IsKeyUp(Keys.Space))
+        if (!Start && tastiera.IsKeyDown(Keys.Space) && tastiera2.IsKeyUp(Keys.Space))
             if (!Sparo.vivo)
             {
                 Sparo.direzione = Nave.direzione;
@@ -310,7 +311,7 @@ namespace Space_Invaders
 
                     // An enemy touching a base clears the shot too; with starting vite of 2 both
                     // enemy and base are removed on contact.
-                    if (collisione(Nemicia[i], Base[0]))
+                    if (Base[0].vivo && collisione(Nemicia[i], Base[0]))
                     {
                         Sparo.vivo = false;
                         if (Nemicia[i].vite == 1 && Base[0].vite == 1)
@@ -325,7 +326,7 @@ namespace Space_Invaders
                         }
                     }
 
-                    if (collisione(Nemicia[i], Base[1]))
+                    if (Base[1].vivo && collisione(Nemicia[i], Base[1]))
                     {
                         Sparo.vivo = false;
                         if (Nemicia[i].vite == 1 && Base[1].vite == 1)
@@ -340,7 +341,7 @@ namespace Space_Invaders
                         }
                     }
 
-                    if (collisione(Nemicia[i], Base[2]))
+                    if (Base[2].vivo && collisione(Nemicia[i], Base[2]))
                     {
                         Sparo.vivo = false;
                         if (Nemicia[i].vite == 1 && Base[2].vite == 1)
@@ -357,25 +358,24 @@ namespace Space_Invaders
 
                 }
 
-            // These checks run for dead enemies too, since vivo is not tested.
-            if (collisione(Nemici[i], Nave))
+            // Only live enemies end the game.
+            if (Nemici[i].vivo && collisione(Nemici[i], Nave))
             {
                 Stop = true;
             }
 
-            if (collisione(Nemicia[i], Nave))
+            if (Nemicia[i].vivo && collisione(Nemicia[i], Nave))
             {
                 Stop = true;
             }
 
-            // Linea has origine zero, so its radius is 0 and the test uses only its top-left
-            // corner at (0, 760).
-            if (collisione(Nemici[i], Linea))
+            // Linea spans the playfield, so an enemy reaches it when its bottom edge gets to y 760.
+            if (Nemici[i].vivo && Nemici[i].posizione.Y + Nemici[i].origine.Y >= Linea.posizione.Y)
             {
                 Stop = true;
             }
 
-            if (collisione(Nemicia[i], Linea))
+            if (Nemicia[i].vivo && Nemicia[i].posizione.Y + Nemicia[i].origine.Y >= Linea.posizione.Y)
             {
                 Stop = true;
             }

@@ -76,6 +76,9 @@ public class GameTests : IDisposable
         Assert.Equal(1280, game.GraphicsDevice.PresentationParameters.BackBufferWidth);
         Assert.Equal(800, game.GraphicsDevice.PresentationParameters.BackBufferHeight);
         Assert.True(Field<bool>("Start"));
+        Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(2)), Keys.Space);
+        Assert.Equal(100, Row("Nemici")[0].posizione.Y);
+        Assert.False(Sparo.vivo);
         Assert.Equal(Menu, Draw()(640, 400));
     }
 
@@ -119,6 +122,7 @@ public class GameTests : IDisposable
     public void SpaceFiresOneShotPerPressThatClimbsAndDiesAtTheTop()
     {
         Ship.posizione.X = 0;
+        Update(Keys.Enter);
         Update(Keys.Space);
         Assert.True(Sparo.vivo);
         Assert.Equal(new Vector2(0, 744), Sparo.posizione);
@@ -137,6 +141,7 @@ public class GameTests : IDisposable
     [Fact]
     public void AShotRemovesTheEnemyItHitsInEitherRow()
     {
+        Update(Keys.Enter);
         Update(Keys.Space);
         FlyShot();
         Assert.False(Row("Nemicia")[9].vivo);
@@ -162,6 +167,7 @@ public class GameTests : IDisposable
     [Fact]
     public void EnemiesDescendAfterTheFirstSecondAndALowerOneDestroysABase()
     {
+        Update(Keys.Enter);
         Update();
         Assert.Equal(100, Row("Nemici")[0].posizione.Y);
         Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1)));
@@ -181,12 +187,22 @@ public class GameTests : IDisposable
     }
 
     [Fact]
-    public void AnEnemyTouchingTheShipStopsTheGameUnderTheEndScreen()
+    public void ALiveEnemyTouchingTheShipOrTheLineStopsTheGameUnderTheEndScreen()
     {
         Update(Keys.Enter);
+        Oggetto[] row = Row("Nemici");
+        row[1].vivo = row[2].vivo = false;
+        row[1].posizione = Ship.posizione;
+        row[2].posizione.Y = 760;
         Update();
         Assert.False(Field<bool>("Stop"));
-        Row("Nemici")[0].posizione = Ship.posizione;
+        row[14].posizione.Y = 746;
+        Update();
+        Assert.True(Field<bool>("Stop"));
+
+        typeof(Game1).GetField("Stop", Private).SetValue(game, false);
+        row[14].posizione.Y = 100;
+        row[0].posizione = Ship.posizione;
         Update();
         Assert.True(Field<bool>("Stop"));
         var pixel = Draw();
