@@ -35,7 +35,7 @@ namespace Space_Invaders
         /// Current and previous keyboard snapshots; comparing them detects a fresh space press.
         /// </summary>
         KeyboardState tastiera = new KeyboardState();
-        KeyboardState tastiera2 = new KeyboardState();
+        KeyboardState tastieraPrecedente = new KeyboardState();
 
         bool Start = true;
         bool Stop = false;
@@ -255,7 +255,7 @@ namespace Space_Invaders
             Nave.posizione.X = Nave.posizione.X - 6;
 
         // LANCIO DEL PROIETTILE
-        if (!Start && tastiera.IsKeyDown(Keys.Space) && tastiera2.IsKeyUp(Keys.Space))
+        if (!Start && tastiera.IsKeyDown(Keys.Space) && tastieraPrecedente.IsKeyUp(Keys.Space))
             if (!Sparo.vivo)
             {
                 Sparo.direzione = Nave.direzione;
@@ -385,7 +385,7 @@ namespace Space_Invaders
         inschermo(Nave);
 
         // Saved last so the next frame can detect edge transitions.
-        tastiera2 = tastiera;
+        tastieraPrecedente = tastiera;
 
             base.Update(gameTime);
         }
