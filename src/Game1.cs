@@ -183,18 +183,18 @@ namespace Space_Invaders
         /// </summary>
         public bool inschermo(Oggetto forma)
         {
-            bool test = false;
+            bool uscito = false;
             if (forma.posizione.X < 0)
             {
                 forma.posizione.X = 1000;
-                test = true;
+                uscito = true;
             }
             if (forma.posizione.X > 1000)
             {
                 forma.posizione.X = 0;
-                test = true;
+                uscito = true;
             }
-            return test;
+            return uscito;
         }
 
         public bool collisione(Oggetto forma1, Oggetto forma2)
